@@ -20,6 +20,7 @@ namespace AuroraIO.View
             InitializeComponent();
             _viewModel = new UCIOInterfaceViewModel(aurora, deviceId);
             DataContext = _viewModel;
+            IsVisibleChanged += (sender, e) => _viewModel.CMD_VisibleChanged.Execute((bool)e.NewValue);
         }
 
         private void DOOutputsView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
