@@ -1,7 +1,7 @@
 // Stand-in for PAIX's NMF library (a LAN IO board driver, not to be had here): one board of 32
-// inputs and 32 outputs kept in memory, which answers at any address while it is present; no
-// network is used. Only the calls the plug-in makes, plus NMF.BoardPresent and NMF.SetInput for
-// tests.
+// inputs and 32 outputs kept in memory, which answers at any loopback (127.x.x.x) address while
+// it is present; no network is used. Only the calls the plug-in makes, plus NMF.BoardPresent
+// and NMF.SetInput for tests.
 namespace PAIX_NMF_DEV
 {
     public static class NMF
@@ -27,12 +27,12 @@ namespace PAIX_NMF_DEV
 
         public static short nmf_PingCheck(short nNmfNo, short nIp0, short nIp1, short nIp2, short nIp3)
         {
-            return BoardPresent ? OK : NO_ANSWER;
+            return BoardPresent && nIp0 == 127 ? OK : NO_ANSWER;
         }
 
         public static short nmf_Connect(short nNmfNo, short nIp0, short nIp1, short nIp2)
         {
-            if (!BoardPresent)
+            if (!BoardPresent || nIp0 != 127)
                 return NO_ANSWER;
             s_connectedNo = nNmfNo;
             return OK;
