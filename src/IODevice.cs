@@ -170,6 +170,7 @@ namespace AuroraIO
 
         public int MappingDIO(InfoIO.IoType type)
         {
+            System.IO.StreamReader sr = null;
             try
             {
                 string addr = "";
@@ -190,10 +191,10 @@ namespace AuroraIO
 
                 // A missing folder is created before the existence check, so a bad path still
                 // leaves an empty directory behind and the method then returns 0 without loading
-                // anything.
-                System.IO.FileInfo finfo = new System.IO.FileInfo(addr);
+                // anything; an empty path (the default) loads nothing either.
+                System.IO.FileInfo finfo = string.IsNullOrEmpty(addr) ? null : new System.IO.FileInfo(addr);
 
-                if (!finfo.Directory.Exists)
+                if (finfo != null && !finfo.Directory.Exists)
                 {
                     finfo.Directory.Create();
                 }
@@ -204,7 +205,7 @@ namespace AuroraIO
                     return 0;
                 }
 
-                System.IO.StreamReader sr = new System.IO.StreamReader(addr, System.Text.Encoding.Default);
+                sr = new System.IO.StreamReader(addr, System.Text.Encoding.Default);
 
                 // The first line is a header and is always discarded.
                 string line = sr.ReadLine(); //Title String 
@@ -237,6 +238,7 @@ namespace AuroraIO
             }
             catch
             {
+                sr?.Close();
                 throw;
             }
         }

@@ -124,13 +124,18 @@ namespace AuroraIO.Tests
         }
 
         [Fact]
-        public void Tables_MissingFileLoadsNothingAndAShortRowThrows()
+        public void Tables_MissingFileOrEmptyPathLoadsNothingAndAShortRowThrows()
         {
             IOUnitConfig config = Config(eIOBoardType.Ajin);
             ((IOUnitConnConfig)config.ConnConfig).IOInterfaceMapDI = Path.Combine(_dir, "none", "DI.csv");
             Assert.Equal(0, _device.Activate(config));
             Assert.Empty(_device._iOUnit.ListDI);
             Assert.Equal(2, _device._iOUnit.ListDO.Count);
+            _device.Deactivate();
+
+            ((IOUnitConnConfig)config.ConnConfig).IOInterfaceMapDI = "";
+            Assert.Equal(0, _device.Activate(config));
+            Assert.Empty(_device._iOUnit.ListDI);
             _device.Deactivate();
 
             Assert.Throws<Exception>(() => _device.Activate(Config(eIOBoardType.Ajin, "10,3,DI_START")));
