@@ -62,7 +62,7 @@ namespace AuroraIO.Vendor.ACS
                 lock (_LockOutputObject)
                 {
                     for (int i = 0; i < ListDO.Count; i++)
-                        OutputBuffer[i] = ((buffers[ListDO[i].Index / _config.BoardPortCount] & (1 << ListDO[i].Index % _config.BoardPortCount)) > 0);
+                        OutputBuffer[ListDO[i].Index] = ((buffers[ListDO[i].Index / _config.BoardPortCount] & (1 << ListDO[i].Index % _config.BoardPortCount)) > 0);
                     // The copy is taken inside the lock so callers never see a half-updated
                     // buffer.
                     array = OutputBuffer.ToArray(); return 0;
@@ -87,11 +87,11 @@ namespace AuroraIO.Vendor.ACS
                 var buffers = (int[])_core.ReadVariable(io, global::ACS.SPiiPlusNET.ProgramBuffer.ACSC_NONE, 0, _config.InputBoardCount - 1);
                 lock (_LockInputObject)
                 {
-                    // Buffer slot i follows ListDI order, while the bit comes from that entry's
-                    // Index, so the two may differ.
+                    // Each entry's bit lands in the buffer slot of its Index, the channel that
+                    // ReadDiBit takes.
                     for (int i = 0; i < ListDI.Count; i++)
                     {
-                        InputBuffer[i] = ((buffers[ListDI[i].Index / _config.BoardPortCount] & (1 << ListDI[i].Index % _config.BoardPortCount)) > 0);
+                        InputBuffer[ListDI[i].Index] = ((buffers[ListDI[i].Index / _config.BoardPortCount] & (1 << ListDI[i].Index % _config.BoardPortCount)) > 0);
                     }
                     array = InputBuffer.ToArray(); return 0;
                 }
@@ -166,17 +166,20 @@ namespace AuroraIO.Vendor.ACS
             var io = _config.OutputIOName;
             try
             {
-                // Read-modify-write of the whole board word keeps the other channels' states; a
-                // concurrent write to the same board between read and write would be lost.
-                int data = (int)(_core?.ReadVariable(io, global::ACS.SPiiPlusNET.ProgramBuffer.ACSC_NONE, board, board));
+                // Read-modify-write of the whole board word keeps the other channels' states; the
+                // output lock keeps a concurrent write from landing between read and write.
+                lock (_LockOutputObject)
+                {
+                    int data = (int)(_core?.ReadVariable(io, global::ACS.SPiiPlusNET.ProgramBuffer.ACSC_NONE, board, board));
 
-                if (bit)
-                    data |= 1 << pos;
-                else
-                    data &= ~(1 << pos);
-                if (!_core.WriteVariable(io, data, global::ACS.SPiiPlusNET.ProgramBuffer.ACSC_NONE, board))
-                    return -1000000;
-                return 0;
+                    if (bit)
+                        data |= 1 << pos;
+                    else
+                        data &= ~(1 << pos);
+                    if (!_core.WriteVariable(io, data, global::ACS.SPiiPlusNET.ProgramBuffer.ACSC_NONE, board))
+                        return -1000000;
+                    return 0;
+                }
             }
             catch (global::ACS.SPiiPlusNET.ACSException e)
             {
