@@ -208,7 +208,7 @@ namespace AuroraIO
                 sr = new System.IO.StreamReader(addr, System.Text.Encoding.Default);
 
                 // The first line is a header and is always discarded.
-                string line = sr.ReadLine(); //Title String 
+                sr.ReadLine(); //Title String 
 
                 int cnt = 0;
                 while (sr.Peek() > -1)
@@ -216,7 +216,7 @@ namespace AuroraIO
                     InfoIO info = new InfoIO();
 
 
-                    string[] data = sr.ReadLine().ToString().Split(',');
+                    string[] data = sr.ReadLine().Split(',');
 
                     // Each remaining line must split into exactly four comma-separated fields:
                     // index, address, ID and description. A comma inside a description breaks the

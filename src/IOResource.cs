@@ -191,8 +191,6 @@ namespace AuroraIO
         {
             try
             {
-                bool ret = false;
-
                 if (!(data.Length == 4))
                 {
                     throw new Exception("IO Data Length wrong!!");
@@ -205,8 +203,7 @@ namespace AuroraIO
                 ID = data[j++];
                 _Description = data[j++];
 
-                ret = true;
-                return ret;
+                return true;
             }
             catch
             {
@@ -382,7 +379,6 @@ namespace AuroraIO
             uint uData = 0x00000000;
 
             // Reads the interrupted input bit through the Ajin AXD library.
-            int SDI_InterlockIndex = this.ListDI.Count;
             // 입력비트의 상승에지(0->1) 검출
             CAXD.AxdiReadInportBit(nModuleNo, (int)uFlag, ref uData);
             if (uData == 1)

@@ -207,12 +207,12 @@ namespace AuroraIO.View
 
                 foreach (DIValue iDI in DigitalInputsView)
                 {
-                    iDI.DIStatus = Convert.ToBoolean(di[Convert.ToInt32(iDI.Address)]);
+                    iDI.DIStatus = di[Convert.ToInt32(iDI.Address)];
                 }
 
                 foreach (DOValue iDO in DigitalOutputsView)
                 {
-                    iDO.DOStatus = Convert.ToBoolean(_do[Convert.ToInt32(iDO.Address)]);
+                    iDO.DOStatus = _do[Convert.ToInt32(iDO.Address)];
                 }
 
             }
