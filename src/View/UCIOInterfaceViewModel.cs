@@ -232,9 +232,9 @@ namespace AuroraIO.View
         /// </summary>
         private void VisibleChanged(object obj)
         {
-            bool isVisibleChanged = (bool)obj;
+            bool isVisible = (bool)obj;
 
-            if (isVisibleChanged)
+            if (isVisible)
             {
                 // If the device is not activated when shown, neither the rows nor the timer start.
                 if (_IO.IsActivated)
